@@ -477,14 +477,13 @@ namespace VELVIRIO.BES
         /// </summary>
         private bool IsResponseValid(string request, byte[] response)
         {
-            // A reply shorter than the expected header would make the byte loop read past the end.
-            // The check uses 3 bytes, so a 3-byte reply to a "?" query still reaches the loop with
-            // a 4-byte header.
-            if (response.Length < RSP_HEADER_LEN)
-                return false;
-
+            // A reply shorter than the expected header would make the byte loop read past the end,
+            // so it is rejected first; for a "?" query the header is 4 bytes.
             var header = "!" + request;
             var headerArray = ASCIIEncoding.ASCII.GetBytes(header);
+            if (response.Length < headerArray.Length)
+                return false;
+
             for (var i = 0; i < headerArray.Length; i++)
             {
                 if (headerArray[i] != response[i])

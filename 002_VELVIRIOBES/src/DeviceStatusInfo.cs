@@ -61,9 +61,9 @@ namespace VELVIRIO.BES {
 			// At least four comma-separated fields are required, or indexing throws. A non-numeric
 			// state falls back to Test. Numbers outside the enum are cast without checking.
 			State    = (BesState)(int.TryParse(parts[0], out value) ? value : (int)BesState.Test);
-			Button   = (BesButton)(int.TryParse(parts[1], out value) ? value : (int)BesButton.NoButtonPressed);
-			Led      = (BesLed)(int.TryParse(parts[2], out value) ? value : (int)BesLed.Off);
-			ProtocolType = (BesProtocolType)(int.TryParse(parts[3], out value) ? value : (int)BesProtocolType.Unknown);
+			Button   = (BesButton)(int.TryParse(parts[1], out value) ? value : (int)BesButton.None);
+			Led      = (BesLed)(int.TryParse(parts[2], out value) ? value : (int)BesLed.None);
+			ProtocolType = (BesProtocolType)(int.TryParse(parts[3], out value) ? value : (int)BesProtocolType.None);
 
 			// A device that really reports the Test state is also treated as a failed status.
 			StatusSuccess = State != BesState.Test;

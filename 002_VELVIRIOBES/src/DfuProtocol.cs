@@ -154,11 +154,11 @@ namespace VELVIRIO.BES
 
             if (enableAvr)
             {
-                _port.WriteLine("SET PROFILE AVR CONTROLLER");
+                _port.WriteLine(AVR_PROFILE_STRING);
             }
             else
             {
-                _port.WriteLine("SET PROFILE AVR");
+                _port.WriteLine("SET PROFILE AVRCP");
             }
 
             // The new settings are followed by a reset and a wait for READY.
@@ -170,7 +170,7 @@ namespace VELVIRIO.BES
         /// read timeout ends the wait silently, so the caller cannot tell whether the module came
         /// back.
         /// </summary>
-        private void Reset()
+        internal void Reset()
         {
             _port.WriteLine("RESET");
 

@@ -81,10 +81,10 @@ namespace VELVIRIO.VELVIRIOApp
             // Protocols not listed here are always rejected, whatever filters are set.
             switch (message.Protocol)
             {
-                case BesProtocolType.GmLANMessage:
-                case BesProtocolType.GmLANReply:
+                case BesProtocolType.Gmlan11:
+                case BesProtocolType.Gmlan29:
                     return AllowGmLanMessage(message);
-                case BesProtocolType.Class2Message:
+                case BesProtocolType.Class2:
                     return AllowClass2Message(message);
                 default:
                     return false;

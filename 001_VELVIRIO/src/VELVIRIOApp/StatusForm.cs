@@ -1062,9 +1062,9 @@ namespace VELVIRIO.VELVIRIOApp
             WaitCallback workerThreadDelegate = delegate(object o)
             {
                 var besSession = new BesSession(_serialConfiguration);
-                // The result is not used here. The poll that follows still runs and reports
+                // SetVolume returns nothing. The poll that follows still runs and reports
                 // through Completed.
-                bool bSuccess = besSession.SetVolume(_storedVolume,null, null);
+                besSession.SetVolume(_storedVolume,null, null);
 
                 GetDeviceStatusInfo();
             };
@@ -1162,13 +1162,13 @@ namespace VELVIRIO.VELVIRIOApp
                     case BesState.Linked:
                         radioButtonStateLinked.Checked = true;
                         break;
-                    case BesState.HandsFree:
+                    case BesState.VoiceDial:
                         radioButtonStateVoice.Checked = true;
                         break;
                     case BesState.Ringing:
                         radioButtonStateRinging.Checked = true;
                         break;
-                    case BesState.CallActive:
+                    case BesState.OnCall:
                         radioButtonStateCallActive.Checked = true;
                         break;
                     case BesState.Sleep:
@@ -1228,7 +1228,7 @@ namespace VELVIRIO.VELVIRIOApp
             {
                 switch (deviceStatusInfo.Led)
                 {
-                    case BesLed.NoLight:
+                    case BesLed.None:
                         radioButtonLedOff.Checked = true;
                         break;
                     case BesLed.Red:

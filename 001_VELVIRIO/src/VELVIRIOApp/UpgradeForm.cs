@@ -111,7 +111,7 @@ namespace VELVIRIO.VELVIRIOApp
                 var settings = besSession.GetBlueGigaSettings();
                 SetBlueGigaSettings(settings);
 
-                besSession.SwitchMode(DeviceMode.CoStar, true);
+                besSession.SwitchMode(DeviceMode.Normal, true);
                 besSession.Dispose();
             }
 
@@ -324,7 +324,7 @@ namespace VELVIRIO.VELVIRIOApp
 
         /// <summary>
         /// Each line of the text file becomes one ASCII command with its newline restored, because
-        /// ReadLine strips the line ending. File errors are rethrown as FirmwareFileException.
+        /// ReadLine strips the line ending. File errors are rethrown as FirmwareException.
         /// </summary>
         private IEnumerable<byte[]> GetGigaCommands()
         {
@@ -347,15 +347,15 @@ namespace VELVIRIO.VELVIRIOApp
             }
             catch (IOException ioe)
             {
-                throw new FirmwareFileException(ioe.Message, ioe);
+                throw new FirmwareException(ioe.Message, ioe);
             }
             catch (System.Security.SecurityException securityException)
             {
-                throw new FirmwareFileException(securityException.Message, securityException);
+                throw new FirmwareException(securityException.Message, securityException);
             }
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
-                throw new FirmwareFileException(unauthorizedAccessException.Message, unauthorizedAccessException);
+                throw new FirmwareException(unauthorizedAccessException.Message, unauthorizedAccessException);
             }
 
         }

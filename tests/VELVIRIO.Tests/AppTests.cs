@@ -19,14 +19,17 @@ namespace VELVIRIO.Tests
         }
 
         /// <summary>
-        /// Closes the status window between two polls, once a poll has reached the unit.
+        /// Closes the status window between two polls: once a poll has ended, its timer runs.
         /// </summary>
-        private static void CloseStatus(Form status, StandIn unit)
+        private static void CloseStatus(Form status)
         {
-            var polls = unit.Lines.Count(l => l.StartsWith("$c handled"));
-            Assert.True(StandIn.Until(() => unit.Lines.Count(l => l.StartsWith("$c handled")) > polls));
-            Thread.Sleep(150);
-            Ui.Do(status.Close);
+            var timer = (System.Timers.Timer)Ui.Field(status, "_timer");
+            Assert.True(StandIn.Until(() => Ui.Do(() =>
+            {
+                if (!timer.Enabled) return false;
+                status.Close();
+                return true;
+            })));
         }
 
         [Fact]
@@ -42,7 +45,7 @@ namespace VELVIRIO.Tests
                 Ui.Post(() => Ui.Find<Button>(main, "buttonStatus").PerformClick());
                 var status = Ui.Window(STATUS_TITLE);
                 Assert.Same(main, Ui.Do(() => status.Owner));
-                CloseStatus(status, unit);
+                CloseStatus(status);
 
                 Ui.Post(() => Ui.Find<Button>(main, "buttonUpgrade").PerformClick());
                 var upgrade = Ui.Window(UPGRADE_TITLE);
@@ -80,7 +83,7 @@ namespace VELVIRIO.Tests
                     Ui.Find<GroupBox>(status, "groupBox6").Visible
                 });
                 Assert.Equal(new object[] { true, true, true, true, "12.5 V", "25C/77F", true, true, 4, 3, "Stand-in Net", "5551234", false }, shown);
-                CloseStatus(status, unit);
+                CloseStatus(status);
             }
         }
 
@@ -91,7 +94,7 @@ namespace VELVIRIO.Tests
             var timer = (System.Timers.Timer)Ui.Field(status, "_timer");
             Assert.True(StandIn.Until(() => timer.Interval == 5000));
             Assert.StartsWith("Failed: ", Ui.Status(status, "toolStripStatusLabelStatus"));
-            Ui.Do(status.Close);
+            CloseStatus(status);
         }
 
         private static Form OpenUpgrade(StandIn unit)

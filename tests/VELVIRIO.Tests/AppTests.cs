@@ -197,6 +197,26 @@ namespace VELVIRIO.Tests
         }
 
         [Fact]
+        public void ClosingDuringUpgradeAsksAndNoKeepsTheWindow()
+        {
+            var path = Path.GetTempFileName() + ".cfw";
+            Package.Write(path, "1", ("1E950F", "3.2.0", UpgradeTests.Image(3000)));
+            using (var unit = new StandIn())
+            {
+                var upgrade = OpenUpgrade(unit);
+                Upgrade(upgrade, path);
+                Ui.Post(upgrade.Close);
+                var box = Ui.Window("Warning");
+                Ui.Do(() => box.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick());
+                Assert.True(StandIn.Until(() => Ui.Do(() => !box.Visible)));
+                Assert.True(Ui.Do(() => upgrade.Visible && (bool)Ui.Field(upgrade, "_operationInProgress")));
+                Assert.True(StandIn.Until(() => Ui.Status(upgrade) == "Completed", 15000));
+                Ui.Do(upgrade.Close);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
         public void UpgradesModuleFromPsrFileThenReadsUnitAgain()
         {
             var path = Path.GetTempFileName() + ".psr";

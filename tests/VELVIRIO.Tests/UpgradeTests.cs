@@ -59,9 +59,10 @@ namespace VELVIRIO.Tests
             {
                 new BesSession(unit.Configuration).SwitchToBootloader(null, null);
                 new UpgradeSession(unit.Configuration).UpgradeDevice(firmware, Progress, Completed);
+                Assert.Equal(new[] { "False:No firmware for device signature 1E950F" }, _completed);
+                Assert.Equal("100:No firmware for device signature 1E950F", _progress[_progress.Count - 1]);
+                Assert.Equal("3.1.7", new BesSession(unit.Configuration).GetVersion(null, null));
             }
-            Assert.Equal(new[] { "False:No firmware for device signature 1E950F" }, _completed);
-            Assert.Equal("100:No firmware for device signature 1E950F", _progress[_progress.Count - 1]);
         }
 
         [Fact]

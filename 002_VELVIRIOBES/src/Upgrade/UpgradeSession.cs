@@ -21,7 +21,8 @@ namespace VELVIRIO.Upgrade
 
         /// <summary>
         /// Writes the package's image for the unit's signature, reads it back to verify it and
-        /// leaves the bootloader. Every failure reports Progress(100, message) and
+        /// leaves the bootloader; without an image for the signature it leaves the bootloader at
+        /// once, with the flash untouched. Every failure reports Progress(100, message) and
         /// Completed(false, message); the port is closed at the end in any case.
         /// </summary>
         public void UpgradeDevice(ZipFileWrapper firmware, Progress progress, Completed completed)
@@ -67,6 +68,7 @@ namespace VELVIRIO.Upgrade
             var image = firmware.GetFile(signature);
             if (image == null)
             {
+                bootloader.ExitBootloader();
                 return "No firmware for device signature " + signature;
             }
 

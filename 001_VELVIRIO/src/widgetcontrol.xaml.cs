@@ -24,11 +24,12 @@ namespace VELVIRIO
             // The "_Total" instance aggregates every logical processor into one percentage.
             velvirio = new PerformanceCounter("Processor", "% Processor Time", "_Total");
             int tmp = 0;
-            foreach (ManagementObject mo in new ManagementObjectSearcher("Select * from Win32_Processor").Get())
+            using (var searcher = new ManagementObjectSearcher("Select * from Win32_Processor"))
+            using (var processors = searcher.Get())
+            foreach (ManagementObject mo in processors)
             {
-                // Sums physical cores across all sockets; counters below are opened by index, so
-                // machines with hyper-threading show only the first logical processors.
-                tmp += int.Parse(mo["NumberOfCores"].ToString());
+                // Sums logical processors across all sockets, one counter instance each below.
+                using (mo) tmp += int.Parse(mo["NumberOfLogicalProcessors"].ToString());
             }
             count = tmp;
             pc = new PerformanceCounter[tmp];
@@ -86,7 +87,11 @@ namespace VELVIRIO
             }
         }
 
-        public void Unload() { }
+        public void Unload()
+        {
+            // Load starts a new timer when the widget is shown again.
+            if (timer != null) timer.Stop();
+        }
 
         private void UserControlMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
@@ -110,7 +115,10 @@ namespace VELVIRIO
                 timer.Start();
                 random = new Random(Environment.TickCount);
 
-                // Immediate refresh so the list isn't blank until the next tick.
+                // Immediate refresh so the list isn't blank until the next tick; like the total,
+                // each counter reads 0 at its first sample, so all are sampled once before.
+                for (int i = 0; i < count; i++) pc[i].NextValue();
+                Thread.Sleep(100);
                 for (int i = 0; i < count; i++) all += ("Core " + i + ":\t" + Convert.ToInt32(pc[i].NextValue()) + "% \n");
                 Total.Text = all;
             }

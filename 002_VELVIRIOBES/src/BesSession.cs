@@ -135,8 +135,8 @@ namespace VELVIRIO.BES
         }
 
         /// <summary>
-        /// Timeouts and communication errors are swallowed here on purpose. The unit may drop the
-        /// link while it restarts into programming mode, and no completion is sent on that path.
+        /// Timeouts and communication errors are not thrown: the unit may drop the link while it
+        /// restarts into programming mode. They reach the completion as a failure.
         /// </summary>
         public void SwitchToBootloader(Progress progress, Completed completed)
         {
@@ -157,23 +157,25 @@ namespace VELVIRIO.BES
 
             SendProgressUpdate(0, "Switching to Programming Mode");
 
+            string message = null;
             try
             {
                 protocol.SwitchToBootloader();
                 SendProgressUpdate(50, "Switching to Programming Mode");
             }
-            catch (SerialTimeoutException)
+            catch (SerialTimeoutException te)
             {
-
+                message = te.Message;
             }
-            catch (SerialCommunicationException)
+            catch (SerialCommunicationException ex)
             {
-
+                message = ex.Message;
             }
             finally
             {
                 SendProgressUpdate(100, "Switching to Programming Mode");
                 _port.Close();
+                SendCompleted(message == null, message);
             }
         }
 
@@ -778,9 +780,9 @@ namespace VELVIRIO.BES
 
         /// <summary>
         /// Uses the shared link from StartSession and leaves the port open. Unlike the other
-        /// overload, it also handles BlueGiga mode.
+        /// overload, it also handles BlueGiga mode. Returns whether the unit switched.
         /// </summary>
-        public void SwitchMode(DeviceMode deviceMode, bool callComplete)
+        public bool SwitchMode(DeviceMode deviceMode, bool callComplete)
         {
                 IBesProtocol protocol = new BesProtocol(_communication);
                 bool success;
@@ -830,6 +832,7 @@ namespace VELVIRIO.BES
                 {
                     SendCompleted(success, message);
                 }
+                return success;
         }
 
         /// <summary>
@@ -917,7 +920,8 @@ namespace VELVIRIO.BES
 
         /// <summary>
         /// Runs with no callbacks. Exceptions from the protocol calls are not caught and propagate
-        /// to the caller.
+        /// to the caller; the port is closed in any case. Returns false if the unit did not switch
+        /// to the module, which is then not reset.
         /// </summary>
         public bool FactoryReset(int micGain, int preAmp, int volume)
         {
@@ -926,29 +930,42 @@ namespace VELVIRIO.BES
                 return false;
             }
 
-
-            var protocolCommunication = new BesSerialCommunication(_port);
-            IBesProtocol protocol = new BesProtocol(protocolCommunication);
-            protocol.SetMicrophoneGain(micGain);
-            protocol.SetPreAmp(preAmp);
+            try
+            {
+                var protocolCommunication = new BesSerialCommunication(_port);
+                IBesProtocol protocol = new BesProtocol(protocolCommunication);
+                protocol.SetMicrophoneGain(micGain);
+                protocol.SetPreAmp(preAmp);
                     
            
-            // Pauses of 100 ms separate the gain and volume writes from the mode switch.
-            Thread.Sleep(100);
-            protocol.SetVolume(volume);
-            Thread.Sleep(100);
-            SwitchMode(DeviceMode.BlueGiga, callComplete: false);
-            var dfuProtocol = new DfuProtocol(_port);
-            // Profiles are set before the module is reset, while it is still in BlueGiga mode.
-            SetBlueGigaProfiles(enableHfp: true, enableA2dp: false, enableAvr: false);
-            dfuProtocol.FactoryReset();
-            SwitchMode(DeviceMode.Normal, callComplete: true);
+                // Pauses of 100 ms separate the gain and volume writes from the mode switch.
+                Thread.Sleep(100);
+                protocol.SetVolume(volume);
+                Thread.Sleep(100);
+                if (!SwitchMode(DeviceMode.BlueGiga, callComplete: false))
+                {
+                    return false;
+                }
+                var dfuProtocol = new DfuProtocol(_port);
+                // Profiles are set before the module is reset, while it is still in BlueGiga mode.
+                SetBlueGigaProfiles(enableHfp: true, enableA2dp: false, enableAvr: false);
+                dfuProtocol.FactoryReset();
+                SwitchMode(DeviceMode.Normal, callComplete: true);
            
              
-            return true;
+                return true;
+            }
+            finally
+            {
+                EndSession();
+            }
         }
 
 
+        /// <summary>
+        /// Returns false, with no settings and nothing cleared, if the unit did not switch to the
+        /// module. The port is closed in any case.
+        /// </summary>
         public bool ClearPhoneProfiles(out Dictionary<string, string> settings)
         {
             
@@ -957,14 +974,25 @@ namespace VELVIRIO.BES
                 settings = new Dictionary<string, string>();
                 return false;
             }
-            SwitchMode(DeviceMode.BlueGiga, callComplete: false);
-            var dfuProtocol = new DfuProtocol(_port);
-            dfuProtocol.ClearPhoneProfiles();
-            // Settings are read back after clearing and before returning to normal mode, because
-            // they can only be read in BlueGiga mode.
-            settings = GetBlueGigaSettings();
-            SwitchMode(DeviceMode.Normal, callComplete: true);
-            return true;
+            try
+            {
+                if (!SwitchMode(DeviceMode.BlueGiga, callComplete: false))
+                {
+                    settings = new Dictionary<string, string>();
+                    return false;
+                }
+                var dfuProtocol = new DfuProtocol(_port);
+                dfuProtocol.ClearPhoneProfiles();
+                // Settings are read back after clearing and before returning to normal mode, because
+                // they can only be read in BlueGiga mode.
+                settings = GetBlueGigaSettings();
+                SwitchMode(DeviceMode.Normal, callComplete: true);
+                return true;
+            }
+            finally
+            {
+                EndSession();
+            }
         }
 
         public void SetBlueGigaProfiles(bool enableHfp, bool enableA2dp, bool enableAvr)

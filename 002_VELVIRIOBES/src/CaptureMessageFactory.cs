@@ -53,11 +53,16 @@ namespace VELVIRIO.BES
                 int idx = bits[3].LastIndexOf(' ');
                 string dataBytes = String.Empty;
                 string crc = String.Empty;
-                // With one trailing byte there is no space, so data and crc both stay empty.
+                // With one trailing byte there is no space: that byte is the crc, and data stays
+                // empty.
                 if (idx > 0)
                 {
                     dataBytes = bits[3].Substring(0, idx);
                     crc = bits[3].Substring(idx, bits[3].Length - idx);
+                }
+                else
+                {
+                    crc = bits[3];
                 }
                 m = new CaptureMessage(BesProtocolType.Class2, bits[0], bits[1], bits[2], dataBytes, crc);
             }

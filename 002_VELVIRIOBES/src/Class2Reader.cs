@@ -58,8 +58,9 @@ namespace VELVIRIO.BES
         #endregion
 
         /// <summary>
-        /// Runs on the background thread until Stop clears _inProgress. Each byte becomes two-digit
-        /// uppercase hex joined by spaces, so 0x08 0xFF gives "08 FF".
+        /// Runs on the background thread until Stop clears _inProgress, or until the port fails or
+        /// its stream ends (the line is gone). Each byte becomes two-digit uppercase hex joined by
+        /// spaces, so 0x08 0xFF gives "08 FF".
         /// </summary>
         private void ReadData()
         {
@@ -72,6 +73,8 @@ namespace VELVIRIO.BES
                 {
                     // 0x0D ends a line. It is never appended, and the line is raised without it.
                     data = _port.ReadByte();
+                    if (data < 0)
+                        return;
                     if (data != 0x0D)
                     {
                         if (sb.Length != 0)
@@ -83,11 +86,11 @@ namespace VELVIRIO.BES
                 }
                 catch (IOException)
                 {
-                    continue;
+                    return;
                 }
                 catch (InvalidOperationException)
                 {
-                    continue;
+                    return;
                 }
                 catch (TimeoutException)
                 {

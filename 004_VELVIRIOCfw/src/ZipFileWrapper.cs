@@ -63,11 +63,10 @@ namespace VELVIRIO.Cfw
 		        CheckPackageFormatVersion(fileInfo.VersionFileName);
 		        LoadFirmwarePackage(fileInfo.PackageInfoFileName);
 		    }
-		    catch(FirmwareException)
+		    catch
 		    {
 		        // The archive is already open here, so it must be closed before rethrowing or the
-		        // file handle stays held. Only FirmwareException is caught; other exceptions pass
-		        // without closing.
+		        // file handle stays held, whatever the error.
 		        Close();
 		        throw;
 		    }
@@ -149,7 +148,7 @@ namespace VELVIRIO.Cfw
 		/// Returns file data
 		/// </summary>
 		/// <param name="signature">File signature</param>
-		/// <returns>File data, null if no file with given signature</returns>
+		/// <returns>File data, null if no file with given signature or the archive lacks its file</returns>
 		/// <exception cref="InvalidOperationException">If Close() was already called</exception>
 		public byte[] GetFile(string signature)
 		{
@@ -161,6 +160,8 @@ namespace VELVIRIO.Cfw
 		    if (file == null)
 		        return null;
 		    ZipEntry entry = _zipFile.GetEntry(file.FileName);
+		    if (entry == null)
+		        return null;
 		    using (Stream input = _zipFile.GetInputStream(entry))
 		    {
 		        using (BinaryReader reader = new BinaryReader(input))

@@ -83,6 +83,13 @@ namespace VELVIRIO.Tests
                     Ui.Find<GroupBox>(status, "groupBox6").Visible
                 });
                 Assert.Equal(new object[] { true, true, true, true, "12.5 V", "25C/77F", true, true, 4, 3, "Stand-in Net", "5551234", false }, shown);
+
+                // Set sends the volume once; the polls then go on as before.
+                Ui.Do(() => { Ui.Find<NumericUpDown>(status, "numericUpDownVolume").Value = 12; Ui.Call(status, "buttonSetVolume_Click", null, System.EventArgs.Empty); });
+                Assert.NotNull(unit.WaitFor("$v12 handled"));
+                var polls = unit.Lines.Count(l => l.StartsWith("$c handled"));
+                Assert.True(StandIn.Until(() => unit.Lines.Count(l => l.StartsWith("$c handled")) >= polls + 3));
+                Assert.Single(unit.Lines, l => l.StartsWith("$v12 handled"));
                 CloseStatus(status);
             }
         }
@@ -95,6 +102,11 @@ namespace VELVIRIO.Tests
             Assert.True(StandIn.Until(() => timer.Interval == 5000));
             Assert.StartsWith("Failed: ", Ui.Status(status, "toolStripStatusLabelStatus"));
             CloseStatus(status);
+
+            // A poll that ends after the window has closed calls these on its own thread.
+            Ui.Call(status, "Completed", false, "late");
+            Ui.Call(status, "UpdateDeviceStatusInfoControls", new VELVIRIO.BES.DeviceStatusInfo());
+            Ui.Call(status, "StartNextStatusTimer");
         }
 
         private static Form OpenUpgrade(StandIn unit)
@@ -157,8 +169,7 @@ namespace VELVIRIO.Tests
         {
             Ui.SetField(upgrade, "_firmwarePath", path);
             Ui.Do(() => Ui.Call(upgrade, "UpdateButtonState"));
-            Ui.Do(() => Ui.Find<Button>(upgrade, "buttonUpgrade").PerformClick());
-            Assert.True((bool)Ui.Do(() => Ui.Field(upgrade, "_operationInProgress")));
+            Assert.True(Ui.Do(() => { Ui.Find<Button>(upgrade, "buttonUpgrade").PerformClick(); return (bool)Ui.Field(upgrade, "_operationInProgress"); }));
         }
 
         [Fact]
@@ -169,6 +180,9 @@ namespace VELVIRIO.Tests
             using (var unit = new StandIn())
             {
                 var upgrade = OpenUpgrade(unit);
+                Upgrade(upgrade, path + ".txt");
+                Assert.True(StandIn.Until(() => Ui.Status(upgrade).StartsWith("Failed: ") && !(bool)Ui.Do(() => Ui.Field(upgrade, "_operationInProgress"))));
+
                 Upgrade(upgrade, path);
                 Assert.NotNull(unit.WaitFor("module SET BT NAME From Text"));
                 Assert.True(StandIn.Until(() => Find<Label>(upgrade, "labelBlueStarName").Text == "From Text" && Ui.Status(upgrade) == "Completed"));
@@ -197,7 +211,7 @@ namespace VELVIRIO.Tests
         }
 
         [Fact]
-        public void ClosingDuringUpgradeAsksAndNoKeepsTheWindow()
+        public void ClosingDuringUpgradeAsksFirst()
         {
             var path = Path.GetTempFileName() + ".cfw";
             Package.Write(path, "1", ("1E950F", "3.2.0", UpgradeTests.Image(3000)));
@@ -210,8 +224,15 @@ namespace VELVIRIO.Tests
                 Ui.Do(() => box.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick());
                 Assert.True(StandIn.Until(() => Ui.Do(() => !box.Visible)));
                 Assert.True(Ui.Do(() => upgrade.Visible && (bool)Ui.Field(upgrade, "_operationInProgress")));
-                Assert.True(StandIn.Until(() => Ui.Status(upgrade) == "Completed", 15000));
-                Ui.Do(upgrade.Close);
+
+                // Yes closes the window; the upgrade goes on to its end, reading the unit again.
+                Assert.True(StandIn.Until(() => Ui.Status(upgrade) == "Restarting BlueStar..."));
+                Ui.Post(upgrade.Close);
+                box = Ui.Window("Warning");
+                Ui.Do(() => box.Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick());
+                Assert.True(StandIn.Until(() => Ui.Do(() => upgrade.IsDisposed)));
+                Assert.True(StandIn.Until(() => unit.Lines.Count(l => l == "module $N") == 2, 20000));
+                Thread.Sleep(500);
             }
             File.Delete(path);
         }

@@ -91,7 +91,7 @@ namespace VELVIRIO.Tests
                 session.EndSession();
                 session.SwitchToBootloader(null, Completed);
                 Assert.NotNull(unit.WaitFor("$B handled, mode Bootloader"));
-                Assert.Equal(new[] { "True:", "True:", "True:" }, _completed);
+                Assert.Equal(new[] { "True:", "True:", "True:", "True:" }, _completed);
                 Assert.True(StandIn.Until(() => Array.FindAll(unit.Lines, l => l == "module $N").Length == 2));
             }
         }
@@ -154,6 +154,10 @@ namespace VELVIRIO.Tests
                 session.EndSession();
                 Assert.Equal("0", settings[DfuProtocol.PAIRED_PHONE_COUNT_SETTING]);
                 Assert.Equal("0", ReadModule(session)[DfuProtocol.PAIRED_PHONE_COUNT_SETTING]);
+
+                // Left in pass-through, the unit does not switch to the module: nothing is cleared.
+                session.SwitchMode(DeviceMode.PassThrough, null, Completed);
+                Assert.False(session.ClearPhoneProfiles(out settings));
             }
         }
 
@@ -197,6 +201,7 @@ namespace VELVIRIO.Tests
         [Fact]
         public void CapturesClass2BusLines()
         {
+            ICaptureReader reader;
             using (var unit = new StandIn())
             {
                 using (var session = new BesSession(unit.Configuration))
@@ -204,11 +209,10 @@ namespace VELVIRIO.Tests
                     session.SwitchMode(DeviceMode.Dump, null, Completed);
                 }
                 var messages = new List<CaptureMessage>();
-                ICaptureReader reader = new Class2Reader(unit.Configuration);
+                reader = new Class2Reader(unit.Configuration);
                 reader.LineRead += (sender, e) => { lock (messages) messages.Add(e.Message); };
                 Assert.True(reader.Start());
                 Assert.True(StandIn.Until(() => { lock (messages) return messages.Count >= 4; }));
-                reader.Stop();
 
                 Assert.Equal(new[] { "True:" }, _completed);
                 CaptureMessage message;
@@ -216,6 +220,9 @@ namespace VELVIRIO.Tests
                 Assert.Equal(BesProtocolType.Class2, message.Protocol);
                 Assert.Equal(new[] { "FF", "A6", "03", " E5" }, new[] { message.Rx, message.Tx, message.Data, message.CheckSum });
             }
+            // The line is gone: the reader's thread ends rather than reading on.
+            Assert.True(((System.Threading.Thread)Ui.Field(reader, "_readThread")).Join(5000));
+            reader.Stop();
         }
 
         [Fact]

@@ -90,7 +90,7 @@ namespace VELVIRIO.Tests
             Assert.Equal("03 04", class2.Data);
             Assert.Equal("E8 FF A6 03 04 E5", class2.ToString());
             var shortLine = CaptureMessageFactory.CreateClass2Message("E8 FF A6 E5");
-            Assert.Equal(string.Empty, shortLine.Data + shortLine.CheckSum);
+            Assert.Equal("E8 FF A6 E5", shortLine.ToString());
 
             var gmlan11 = CaptureMessageFactory.CreateMessage("123 48 69 0A");
             Assert.Equal(BesProtocolType.Gmlan11, gmlan11.Protocol);

@@ -57,9 +57,9 @@ namespace VELVIRIO.Tests
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
-        public static void Call(object target, string name)
+        public static void Call(object target, string name, params object[] arguments)
         {
-            target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, null);
+            target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, arguments);
         }
 
         /// <summary>

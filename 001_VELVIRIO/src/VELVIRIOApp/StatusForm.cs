@@ -926,7 +926,7 @@ namespace VELVIRIO.VELVIRIOApp
 
         /// <summary>
         /// Called from the polling worker thread. BeginInvoke marshals the update to the UI thread
-        /// without blocking the worker.
+        /// without blocking the worker; nothing is posted once the form is closing.
         /// </summary>
         void UpdateDeviceStatusInfoControls(DeviceStatusInfo deviceStatus)
         {
@@ -939,7 +939,8 @@ namespace VELVIRIO.VELVIRIOApp
                     {
                         UpdateDeviceStatusInfoControlsImpl(deviceStatus);
                     };
-                this.BeginInvoke(methodInvoker);
+                lock (_timer)
+                    if (!_closing) this.BeginInvoke(methodInvoker);
             }
             else
             {
@@ -965,10 +966,11 @@ namespace VELVIRIO.VELVIRIOApp
             SetPhoneInfo(deviceStatus);
             SetCallerId(deviceStatus);
 
-            // When a volume change has been requested, SetVolume runs instead of rearming the
+            // When a volume change has been requested, SetVolume runs once instead of rearming the
             // timer. Its worker issues the next poll itself, and that poll rearms the timer.
             if (_setVolume)
             {
+                _setVolume = false;
                 SetVolume();
             }
             else
@@ -991,7 +993,7 @@ namespace VELVIRIO.VELVIRIOApp
 
         /// <summary>
         /// Called from worker threads as well as the UI thread. The interval is chosen from the
-        /// current failure count before each start.
+        /// current failure count before each start; a closing form's timer is not started.
         /// </summary>
         private void StartNextStatusTimer()
         {
@@ -1003,7 +1005,8 @@ namespace VELVIRIO.VELVIRIOApp
             {
                 _timer.Interval = TIMER_INTERVAL;
             }
-            _timer.Start();
+            lock (_timer)
+                if (!_closing) _timer.Start();
         }
 
         /// <summary>
@@ -1038,7 +1041,8 @@ namespace VELVIRIO.VELVIRIOApp
                             toolStripStatusLabelStatus.Text = String.Empty;
                         }
                     };
-                this.BeginInvoke(methodInvoker);
+                lock (_timer)
+                    if (!_closing) this.BeginInvoke(methodInvoker);
             }
             else
             {
@@ -1292,9 +1296,13 @@ namespace VELVIRIO.VELVIRIOApp
         private void StatusForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // The flag is set before the timer is disposed so that pending ticks and queued UI
-            // updates return early.
-            _closing = true;
-            _timer.Dispose();
+            // updates return early. Both happen under the lock that the polling threads take to
+            // start the timer or post to the form, so neither happens once the form is closing.
+            lock (_timer)
+            {
+                _closing = true;
+                _timer.Dispose();
+            }
         }
 
         private void buttonClose_Click(object sender, EventArgs e)

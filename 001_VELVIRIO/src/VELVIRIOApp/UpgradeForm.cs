@@ -24,6 +24,11 @@ namespace VELVIRIO.VELVIRIOApp
         private string _mac;
         private string _bgVersion;
         private readonly SerialConfiguration _serialConfiguration;
+        /// <summary>
+        /// Set under its lock once the form is closing; the workers post nothing to it after that.
+        /// </summary>
+        private bool _closing;
+        private readonly object _closingLock = new object();
 
         public UpgradeForm(SerialConfiguration serialConfiguration)
         {
@@ -55,6 +60,18 @@ namespace VELVIRIO.VELVIRIOApp
         }
 
         /// <summary>
+        /// Posts a worker's update to the UI thread, unless the form is closing: a closed form is
+        /// disposed while the worker may still run.
+        /// </summary>
+        private void SafeBeginInvoke(MethodInvoker methodInvoker)
+        {
+            lock (_closingLock)
+            {
+                if (!_closing) BeginInvoke(methodInvoker);
+            }
+        }
+
+        /// <summary>
         /// Background workers call this, so off the UI thread the update is posted with BeginInvoke
         /// rather than applied at once.
         /// </summary>
@@ -62,7 +79,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(() => SetFormInProgressImpl(inProgress)));
+                SafeBeginInvoke(new MethodInvoker(() => SetFormInProgressImpl(inProgress)));
             }
             else
             {
@@ -124,7 +141,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(UpdateButtonState));
+                SafeBeginInvoke(new MethodInvoker(UpdateButtonState));
             }
             else
             {
@@ -221,7 +238,7 @@ namespace VELVIRIO.VELVIRIOApp
             _atmelVersion = version;
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(() => labelVersion.Text = version));
+                SafeBeginInvoke(new MethodInvoker(() => labelVersion.Text = version));
             }
             else
             {
@@ -240,7 +257,7 @@ namespace VELVIRIO.VELVIRIOApp
 
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(() =>
+                SafeBeginInvoke(new MethodInvoker(() =>
                 {
                     labelMac.Text = settings["MAC"];
                     labelDspVersion.Text = settings["Version"];
@@ -259,7 +276,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(() =>
+                SafeBeginInvoke(new MethodInvoker(() =>
                     {
                         toolStripProgressBar.Value = percentCompleted;
                         toolStripStatusLabel.Text = statusMessage;
@@ -276,7 +293,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(() =>
+                SafeBeginInvoke(new MethodInvoker(() =>
                     {
                         SetFormInProgress(false);
                         toolStripStatusLabel.Text = success ? "Completed" : "Failed";
@@ -308,11 +325,21 @@ namespace VELVIRIO.VELVIRIOApp
             SetFormInProgress(true); 
             ThreadPool.QueueUserWorkItem(o =>
                 {
-                    var besSession = new BesSession(_serialConfiguration);
+                    IEnumerable<byte[]> commands;
+                    try
+                    {
+                        commands = GetGigaCommands();
+                    }
+                    catch (FirmwareException exception)
+                    {
+                        UpgradeCompleted(false, exception.Message);
+                        return;
+                    }
 
-                    var commands = GetGigaCommands();
-
-                    besSession.ProgramBlueGiga(commands, UpgradeProgress, UpgradeCompleted);                    
+                    using (var besSession = new BesSession(_serialConfiguration))
+                    {
+                        besSession.ProgramBlueGiga(commands, UpgradeProgress, UpgradeCompleted);
+                    }
  
                     SetFormInProgress(true);
                     // Gives the device a short pause after programming before it is queried again.
@@ -382,8 +409,10 @@ namespace VELVIRIO.VELVIRIOApp
             // the device time to change mode and later to restart before its version is read back.
             ThreadPool.QueueUserWorkItem(o =>
                 {
-                    var besSession = new BesSession(_serialConfiguration);
-                    besSession.SwitchToBootloader(UpgradeProgress, null);
+                    using (var besSession = new BesSession(_serialConfiguration))
+                    {
+                        besSession.SwitchToBootloader(UpgradeProgress, null);
+                    }
                     Thread.Sleep(500);
 
                     var upgradeSession = new UpgradeSession(_serialConfiguration);
@@ -491,6 +520,10 @@ namespace VELVIRIO.VELVIRIOApp
                     e.Cancel = true;
                 } 
             }
+            lock (_closingLock)
+            {
+                _closing = !e.Cancel;
+            }
         }
 
 
@@ -519,6 +552,9 @@ namespace VELVIRIO.VELVIRIOApp
             }
             else
             {
+                // Cleared first, so a package that fails below shows no version of an earlier one.
+                labelDspFirmwareVersion.Text = string.Empty;
+                labelNewDspFirmwareVersion.Visible = false;
                 ZipFileInfo zipFileInfo;
                 ZipFileWrapper firmware;
                 try
@@ -538,6 +574,7 @@ namespace VELVIRIO.VELVIRIOApp
                 // A package without a "dsp" entry is rejected here, but the Upgrade button is
                 // still updated afterwards by the caller.
                 var fileInformation = firmware.GetFileInformation("dsp");
+                firmware.Close();
 
                 if (fileInformation == null)
                 {

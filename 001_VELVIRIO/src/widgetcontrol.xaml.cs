@@ -23,21 +23,19 @@ namespace VELVIRIO
             InitializeComponent();
             // The "_Total" instance aggregates every logical processor into one percentage.
             velvirio = new PerformanceCounter("Processor", "% Processor Time", "_Total");
-            int tmp = 0;
             using (var searcher = new ManagementObjectSearcher("Select * from Win32_Processor"))
             using (var processors = searcher.Get())
             foreach (ManagementObject mo in processors)
             {
                 // Sums logical processors across all sockets, one counter instance each below.
-                using (mo) tmp += int.Parse(mo["NumberOfLogicalProcessors"].ToString());
+                using (mo) count += int.Parse(mo["NumberOfLogicalProcessors"].ToString());
             }
-            count = tmp;
-            pc = new PerformanceCounter[tmp];
-            for (int num = 0; num < count; num++)
+            pc = new PerformanceCounter[count];
+            for (int i = 0; i < count; i++)
             {
                 // Instance names are plain indices, e.g. "0", "1"; constructing does not take a
                 // sample yet.
-                pc[num] = new PerformanceCounter("Processor", "% Processor Time", num.ToString());
+                pc[i] = new PerformanceCounter("Processor", "% Processor Time", i.ToString());
             }
         }
 

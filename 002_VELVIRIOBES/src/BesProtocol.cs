@@ -35,7 +35,7 @@ namespace VELVIRIO.BES
         /// attenuation, and 0 means off.
         /// </summary>
         private const Int32 SOFTWARE_PREAMP_ON = 20;
-        private const Int32 PREAM_OFF = 0;
+        private const Int32 PREAMP_OFF = 0;
         private const Int32 HW_PREAMP_40 = -40;
         private const Int32 HW_PREAMP_20 = -20;
 
@@ -49,8 +49,8 @@ namespace VELVIRIO.BES
         //$B
         public void SwitchToBootloader()
         {
-            var trimGdfuCmdArray = CreateCommand("$B");
-            _serial.SendCommand(trimGdfuCmdArray);
+            var cmd = CreateCommand("$B");
+            _serial.SendCommand(cmd);
             // Waits for a fixed 5-byte reply instead of reading to the default terminator.
             var response = _serial.ReceiveResponse(5);
 
@@ -63,8 +63,8 @@ namespace VELVIRIO.BES
         //$P
         public void SwitchToBlueGigaMode()
         {
-            var trimGdfuCmdArray = CreateCommand("$P");
-            _serial.SendCommand(trimGdfuCmdArray);
+            var cmd = CreateCommand("$P");
+            _serial.SendCommand(cmd);
             var response = _serial.ReceiveResponse(5);
 
             if (!IsResponseValid("$P", response))
@@ -277,7 +277,7 @@ namespace VELVIRIO.BES
             {
                 case HW_PREAMP_OFF:
                 case HW_PREAMP_NOT_SET:
-                    return PREAM_OFF.ToString();
+                    return PREAMP_OFF.ToString();
                 case HW_PREAMP_20_ON:
                     return HW_PREAMP_20.ToString();
                 case HW_PREAMP_40_ON:

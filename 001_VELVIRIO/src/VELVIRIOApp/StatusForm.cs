@@ -22,14 +22,14 @@ namespace VELVIRIO.VELVIRIOApp
         /// </summary>
         const int TIMER_INTERVAL = 500;
         /// <summary>
-        /// Slower gap in milliseconds once failures pass FAILURE_THREASHHOLD.
+        /// Slower gap in milliseconds once failures pass FAILURE_THRESHOLD.
         /// </summary>
         const int TIMER_LONG_INTERVAL = 5000;
         /// <summary>
         /// The slow interval starts only when the count exceeds this value, so the sixth
         /// consecutive failure is the first to use it.
         /// </summary>
-        const int FAILURE_THREASHHOLD = 5;
+        const int FAILURE_THRESHOLD = 5;
 
         readonly SerialConfiguration _serialConfiguration;
         readonly System.Timers.Timer _timer;
@@ -997,7 +997,7 @@ namespace VELVIRIO.VELVIRIOApp
         /// </summary>
         private void StartNextStatusTimer()
         {
-            if (_consecFailCount > FAILURE_THREASHHOLD)
+            if (_consecFailCount > FAILURE_THRESHOLD)
             {
                 _timer.Interval = TIMER_LONG_INTERVAL;
             }

@@ -52,7 +52,7 @@ namespace VELVIRIO.BES
             var cmd = CreateCommand("$B");
             _serial.SendCommand(cmd);
             // Waits for a fixed 5-byte reply instead of reading to the default terminator.
-            var response = _serial.ReceiveResponse(5);
+            var response = _serial.ReceiveResponse(CRLN_LEN + RSP_HEADER_LEN);
 
             if (!IsResponseValid("$B", response))
             {
@@ -65,7 +65,7 @@ namespace VELVIRIO.BES
         {
             var cmd = CreateCommand("$P");
             _serial.SendCommand(cmd);
-            var response = _serial.ReceiveResponse(5);
+            var response = _serial.ReceiveResponse(CRLN_LEN + RSP_HEADER_LEN);
 
             if (!IsResponseValid("$P", response))
             {

@@ -75,7 +75,7 @@ namespace VELVIRIO.BES {
 			int voltage, heatSink;
 			if(int.TryParse(parts[0], out voltage) && int.TryParse(parts[1], out heatSink)) {
 				// The first field is divided by 1000, so "12500" becomes 12.5.
-				Voltage     = ((decimal)voltage / 1000.0m);
+				Voltage     = voltage / 1000.0m;
 				Temperature = heatSink;
 				HealthSuccess = true;
 			}
@@ -262,17 +262,17 @@ namespace VELVIRIO.BES {
 		private bool HasConfigOption(int option) {
 			// 0xFF means no options. Before a successful SetDeviceConfiguration the value is 0, so
 			// every option reads false. For example, 0x03 enables both FM and SW mic.
-			if(_deviceConfig == 0xFF) return false;
+			if(_deviceConfig == (int)DeviceConfiguration.NoInfo) return false;
 			return (_deviceConfig & option) != 0;
 		}
 		public bool HasFm {
 			get {
-				return HasConfigOption(0x01);
+				return HasConfigOption((int)DeviceConfiguration.Fm);
 			}
 		}
 		public bool HasSwMicrophone {
 			get {
-				return HasConfigOption(0x02);
+				return HasConfigOption((int)DeviceConfiguration.SwMike);
 			}
 		}
 

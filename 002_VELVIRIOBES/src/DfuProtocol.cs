@@ -70,8 +70,7 @@ namespace VELVIRIO.BES
         /// </summary>
         public List<string> GetRawData()
         {
-            var parameters = GetParams();
-            return parameters;
+            return GetParams();
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace VELVIRIO.Bootloader
             var response = _serial.ReceiveResponse(3);
             // Only the first byte is checked; a reply not starting with 'Y' means the device is
             // not answering as a bootloader.
-            if (response[0] != 89) // 'Y'
+            if (response[0] != 'Y')
             {
                 throw new SerialCommunicationException("Unable to switch to bootloader");
             }

@@ -29,9 +29,7 @@ namespace VELVIRIO.Cfw
 
 		    // Signatures are matched ignoring case; on duplicates the first listed file wins, and
 		    // no match gives null.
-		    FirmwareFile ret = list.Find(f => string.Compare(f.Signature, signature, true) == 0);
-
-		    return ret;
+		    return list.Find(f => string.Compare(f.Signature, signature, true) == 0);
 		}
 	}
 }

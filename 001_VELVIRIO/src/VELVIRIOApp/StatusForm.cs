@@ -930,15 +930,12 @@ namespace VELVIRIO.VELVIRIOApp
         /// </summary>
         void UpdateDeviceStatusInfoControls(DeviceStatusInfo deviceStatus)
         {
-            MethodInvoker methodInvoker = null;
-
             if (this.InvokeRequired)
             {
-                if (methodInvoker == null)
-                    methodInvoker = delegate()
-                    {
-                        UpdateDeviceStatusInfoControlsImpl(deviceStatus);
-                    };
+                MethodInvoker methodInvoker = delegate()
+                {
+                    UpdateDeviceStatusInfoControlsImpl(deviceStatus);
+                };
                 lock (_timer)
                     if (!_closing) this.BeginInvoke(methodInvoker);
             }
@@ -1016,8 +1013,6 @@ namespace VELVIRIO.VELVIRIOApp
         /// </summary>
         void Completed(bool success, string errorString)
         {
-            MethodInvoker methodInvoker = null;
-
             if (success)
             {
                 _consecFailCount = 0;
@@ -1029,18 +1024,17 @@ namespace VELVIRIO.VELVIRIOApp
 
             if (this.InvokeRequired)
             {
-                if (methodInvoker == null)
-                    methodInvoker = delegate()
+                MethodInvoker methodInvoker = delegate()
+                {
+                    if (!success)
                     {
-                        if (!success)
-                        {
-                            toolStripStatusLabelStatus.Text = "Failed: " + errorString;
-                        }
-                        else
-                        {
-                            toolStripStatusLabelStatus.Text = String.Empty;
-                        }
-                    };
+                        toolStripStatusLabelStatus.Text = "Failed: " + errorString;
+                    }
+                    else
+                    {
+                        toolStripStatusLabelStatus.Text = String.Empty;
+                    }
+                };
                 lock (_timer)
                     if (!_closing) this.BeginInvoke(methodInvoker);
             }

@@ -79,7 +79,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                SafeBeginInvoke(new MethodInvoker(() => SetFormInProgressImpl(inProgress)));
+                SafeBeginInvoke(() => SetFormInProgressImpl(inProgress));
             }
             else
             {
@@ -141,7 +141,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                SafeBeginInvoke(new MethodInvoker(UpdateButtonState));
+                SafeBeginInvoke(UpdateButtonState);
             }
             else
             {
@@ -238,7 +238,7 @@ namespace VELVIRIO.VELVIRIOApp
             _atmelVersion = version;
             if (InvokeRequired)
             {
-                SafeBeginInvoke(new MethodInvoker(() => labelVersion.Text = version));
+                SafeBeginInvoke(() => labelVersion.Text = version);
             }
             else
             {
@@ -257,12 +257,12 @@ namespace VELVIRIO.VELVIRIOApp
 
             if (InvokeRequired)
             {
-                SafeBeginInvoke(new MethodInvoker(() =>
+                SafeBeginInvoke(() =>
                 {
                     labelMac.Text = settings["MAC"];
                     labelDspVersion.Text = settings["Version"];
                     labelBlueStarName.Text = settings["Name"];
-                }));
+                });
             }
             else
             {
@@ -276,11 +276,11 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                SafeBeginInvoke(new MethodInvoker(() =>
+                SafeBeginInvoke(() =>
                     {
                         toolStripProgressBar.Value = percentCompleted;
                         toolStripStatusLabel.Text = statusMessage;
-                    }));
+                    });
             }
             else
             {
@@ -293,7 +293,7 @@ namespace VELVIRIO.VELVIRIOApp
         {
             if (InvokeRequired)
             {
-                SafeBeginInvoke(new MethodInvoker(() =>
+                SafeBeginInvoke(() =>
                     {
                         SetFormInProgress(false);
                         toolStripStatusLabel.Text = success ? "Completed" : "Failed";
@@ -301,7 +301,7 @@ namespace VELVIRIO.VELVIRIOApp
                         {
                             toolStripStatusLabel.Text += ": " + errorString;
                         }
-                    }));
+                    });
 
             }
             else

@@ -173,17 +173,17 @@ namespace VELVIRIO.BES
                 throw new SerialCommunicationException("GetMicrofoneGain. Unexpected data received");
             }
 
-            var volume = ASCIIEncoding.ASCII.GetString(response, RSP_HEADER_LEN+1, response.Length - (RSP_HEADER_LEN+1));
-            return volume;
+            var gain = ASCIIEncoding.ASCII.GetString(response, RSP_HEADER_LEN+1, response.Length - (RSP_HEADER_LEN+1));
+            return gain;
         }
 
         //$m
-        public string SetMicrophoneGain(int volume)
+        public string SetMicrophoneGain(int gain)
         {
             // Hexadecimal formatting: 15 is sent as "$mF". A negative value produces eight hex
             // digits.
-            string strVolume = "$m" + volume.ToString("X");
-            var cmd = CreateCommand(strVolume);
+            string strGain = "$m" + gain.ToString("X");
+            var cmd = CreateCommand(strGain);
             _serial.SendCommand(cmd);
             var response = _serial.ReceiveResponse();
 
@@ -192,8 +192,8 @@ namespace VELVIRIO.BES
                 throw new SerialCommunicationException("SetMicrofoneGain. Unexpected data received");
             }
 
-            var newVolume = ASCIIEncoding.ASCII.GetString(response, RSP_HEADER_LEN+1, response.Length - (RSP_HEADER_LEN+1));
-            return newVolume;
+            var newGain = ASCIIEncoding.ASCII.GetString(response, RSP_HEADER_LEN+1, response.Length - (RSP_HEADER_LEN+1));
+            return newGain;
         }
 
         //$o?

@@ -14,7 +14,7 @@ namespace VELVIRIO.BES
         string GetVolume();
         string SetVolume(int volume);
         string GetMicrophoneGain();
-        string SetMicrophoneGain(int volume);
+        string SetMicrophoneGain(int gain);
         string GetOutputGain();
         string SetOutputGain(int gain);
         string GetPreAmp();
